@@ -6,6 +6,8 @@ using Rage.Native;
 using RAGENativeUI;
 using SimpleSpeedRadar.Classes;
 
+[assembly: Plugin("Simple Speed Radar", Description = "Reads the speed, plate and model of vehicles passing a radar marker ahead of the player's car and flags speeders.", EntryPoint = "SimpleSpeedRadar.EntryPoint.Main")]
+
 namespace SimpleSpeedRadar
 {
     public static class EntryPoint
@@ -158,9 +160,12 @@ namespace SimpleSpeedRadar
             if(radarMarker != null)
             {
                 radarMarker.Dispose();
+                radarForwardOffset = 8f;
+                radarRightOffset = 0f;
+                radarHeightOffset = 1f;
                 radarMarker = new Marker(
                     Game.LocalPlayer.Character.Position,
-                    System.Drawing.Color.Blue,
+                    Settings.MarkerColor,
                     3f
                 );
 

@@ -180,8 +180,10 @@ namespace SimpleSpeedRadar
                         {
                             _menuPool.CloseAllMenus();
                         }
-                            
-                        mainMenu.Visible = !mainMenu.Visible;
+                        else
+                        {
+                            mainMenu.Visible = !mainMenu.Visible;
+                        }
                     }
                     _menuPool.ProcessMenus();
                 }
