@@ -12,12 +12,9 @@ namespace RAGENativeUI.Elements
         public UIMenuItem(string text, string description)
         {
             Text = text;
-            Description = description;
         }
 
-        public string Text { get; set; }
-
-        public string Description { get; set; }
+        public string Text { get; }
 
         public override string ToString() => Text;
     }

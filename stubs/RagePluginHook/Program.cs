@@ -61,7 +61,10 @@ namespace RagePluginHook
             switch (words[0])
             {
                 case "vehicle":
-                    World.Vehicles.Add(new Vehicle(words[1], words[2], Position(words, 3), Number(words[6])));
+                    Vehicle spawned = World.Vehicles.Find(v => v.LicensePlate == words[2]);
+                    if (spawned == null) World.Vehicles.Add(spawned = new Vehicle(words[1], words[2]));
+                    spawned.Position = Position(words, 3);
+                    spawned.Speed = Number(words[6]);
                     break;
                 case "delete":
                     Vehicle vehicle = World.Vehicles.Find(v => v.LicensePlate == words[1]) ?? throw new ArgumentException("no vehicle " + words[1]);

@@ -59,12 +59,10 @@ namespace Rage
 
     public class Vehicle : Entity
     {
-        public Vehicle(string model, string plate, Vector3 position, float speed)
+        public Vehicle(string model, string plate)
         {
             Model = new Model { Name = model };
             LicensePlate = plate;
-            Position = position;
-            Speed = speed;
         }
 
         public Model Model { get; }

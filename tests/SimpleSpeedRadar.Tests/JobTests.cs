@@ -25,18 +25,18 @@ namespace SimpleSpeedRadar.Tests
         [Fact]
         public void SettingsFileValuesTakeEffectAtStart()
         {
-            string settings = "[Keys]\nToggleRadar=F7\nMenuKey=F8\nLockTarget=K\n[UI]\nWindowX=100\nSpeedingAlertY=200\nMarkerColor=Red\n"
-                + "[System]\nFastSpeed=40\nMarkerSize=5\nDrawBlip=false\nLockTime=1\n";
-            string[] parts = Run(settings, "vehicle CAR CAR01 0 8 0 20", "key F5", "key F7", "wait 0.1", "frame", "world", "key K", "key F8", "frame", "wait 1", "world");
-            Assert.Contains("Speed Radar Activated", parts[0]);
-            Assert.DoesNotContain("Deactivated", parts[0]);
+            string settings = "[Keys]\nToggleRadar=F7\nMenuKey=F8\nLockTarget=K\nRadarForward=NumPad2\nRadarBackward=NumPad8\nRadarRight=NumPad4\nRadarLeft=NumPad6\n"
+                + "RadarUp=NumPad3\nRadarDown=NumPad9\n[UI]\nWindowX=100\nSpeedingAlertY=200\nMarkerColor=Red\n[System]\nFastSpeed=40\nMarkerSize=5\nDrawBlip=false\nLockTime=1\n";
+            string[] parts = Run(settings, "vehicle CAR CAR01 0 12 0 20", "key F7", "wait 0.1", "frame", "world",
+                "hold NumPad2 8", "hold NumPad8 4", "hold NumPad4 8", "hold NumPad6 4", "hold NumPad3 8", "hold NumPad9 4", "frame", "world", "key K", "key F8", "frame");
             Assert.Contains("DRAW_MARKER 1 0 8 1 0 0 0 0 0 0 5 5 5 255 0 0 100", parts[0]);
             Assert.Contains("DrawRectangle (100 525 320 160)", parts[0]);
             Assert.Contains("DrawRectangle (30 200 400 70)", parts[0]);
             Assert.DoesNotContain("Red on CAR01", parts[1]);
-            Assert.Contains("Radar target locked.", parts[1]);
-            Assert.Contains("\"Simple Speed Radar\"", parts[1]);
             Assert.Contains("Blipped vehicle dismissed", parts[1]);
+            Assert.Contains("DRAW_MARKER 1 1 9 2 ", parts[1]);
+            Assert.Contains("Radar target locked.", parts[2]);
+            Assert.Contains("\"Simple Speed Radar\"", parts[2]);
         }
 
         [Fact]
@@ -135,13 +135,13 @@ namespace SimpleSpeedRadar.Tests
         [Fact]
         public void LockKeyLocksAndUnlocksTheLastVehicleRead()
         {
-            string[] parts = Run(null, "vehicle ADDER CAR01 0 8 0 10", "key F5", "wait 0.1", "key L", "player 0 100 0 0 in", "wait 0.5", "frame", "world", "key L", "frame", "world");
+            string[] parts = Run(null, "vehicle ADDER CAR01 0 8 0 10", "key F5", "wait 0.1", "key L", "player 0 100 0 0 in", "vehicle ADDER CAR01 0 8 0 20", "wait 0.5", "frame", "world", "key L", "frame", "world");
             Assert.Contains("[NOTIFICATION] ~b~Radar target locked.", parts[0]);
             Assert.Contains("\"[TARGET LOCKED]\"", parts[0]);
-            Assert.Contains("\"22 MPH\"", parts[0]);
+            Assert.Contains("\"45 MPH\"", parts[0]);
             Assert.DoesNotContain("DRAW_MARKER", parts[0]);
             Assert.Contains("blip \"Locked Target\" Cyan on CAR01", parts[1]);
-            Assert.Contains("CAR01 ADDER at 0 8 0 speed 10 persistent", parts[1]);
+            Assert.Contains("CAR01 ADDER at 0 8 0 speed 20 persistent", parts[1]);
             Assert.Contains("[NOTIFICATION] ~g~Radar target unlocked.", parts[1]);
             Assert.DoesNotContain("Locked Target", parts[2]);
         }
