@@ -61,14 +61,13 @@ namespace RagePluginHook
             switch (words[0])
             {
                 case "vehicle":
-                    Vehicle spawned = World.Vehicles.Find(v => v.LicensePlate == words[2]);
+                    Vehicle spawned = Plate(words[2]);
                     if (spawned == null) World.Vehicles.Add(spawned = new Vehicle(words[1], words[2]));
                     spawned.Position = Position(words, 3);
                     spawned.Speed = Number(words[6]);
                     break;
                 case "delete":
-                    Vehicle vehicle = World.Vehicles.Find(v => v.LicensePlate == words[1]) ?? throw new ArgumentException("no vehicle " + words[1]);
-                    vehicle.Delete();
+                    (Plate(words[1]) ?? throw new ArgumentException("no vehicle " + words[1])).Delete();
                     break;
                 case "player":
                     if (words[5] != "in" && words[5] != "out") throw new ArgumentException("in or out, not " + words[5]);
@@ -98,6 +97,8 @@ namespace RagePluginHook
                     break;
             }
         }
+
+        private static Vehicle Plate(string plate) => World.Vehicles.Find(vehicle => vehicle.LicensePlate == plate);
 
         private static Keys Key(string name) => (Keys)Enum.Parse(typeof(Keys), name, true);
 

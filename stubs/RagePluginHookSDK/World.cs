@@ -50,9 +50,11 @@ namespace Rage
         public bool InVehicle { get; set; } = true;
 
         // Heading 0 faces +Y; it turns to the left as it grows.
-        public Vector3 ForwardVector => new Vector3(-(float)Math.Sin(Heading * Math.PI / 180), (float)Math.Cos(Heading * Math.PI / 180), 0f);
+        public Vector3 ForwardVector => new Vector3(-(float)Math.Sin(Radians), (float)Math.Cos(Radians), 0f);
 
-        public Vector3 RightVector => new Vector3((float)Math.Cos(Heading * Math.PI / 180), (float)Math.Sin(Heading * Math.PI / 180), 0f);
+        public Vector3 RightVector => new Vector3((float)Math.Cos(Radians), (float)Math.Sin(Radians), 0f);
+
+        private double Radians => Heading * Math.PI / 180;
 
         public bool IsInAnyVehicle(bool atGetIn) => InVehicle;
     }
