@@ -55,7 +55,7 @@ namespace Rage
                 case string text: return "\"" + text + "\"";
                 case float number: return Number(number);
                 case Color color: return color.IsNamedColor ? color.Name : $"argb({color.A},{color.R},{color.G},{color.B})";
-                case PointF point: return $"({Number(point.X)} {Number(point.Y)})";
+                case PointF point: return new Vector2(point.X, point.Y).ToString();
                 case RectangleF rect: return $"({Number(rect.X)} {Number(rect.Y)} {Number(rect.Width)} {Number(rect.Height)})";
                 default: return Convert.ToString(arg, CultureInfo.InvariantCulture);
             }
