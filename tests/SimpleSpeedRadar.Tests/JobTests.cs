@@ -53,7 +53,7 @@ namespace SimpleSpeedRadar.Tests
         {
             string[] parts = Run(null, "vehicle CAR CAR01 0 8 0 10", "key F5", "wait 0.1", "frame", "world", "key F5", "frame");
             Assert.Contains("[SUBTITLE] Speed Radar Activated", parts[0]);
-            Assert.Contains("DRAW_MARKER 1 0 8 1 0 0 0 0 0 0 3 3 3 0 0 255 100", parts[0]);
+            Assert.Contains("DRAW_MARKER 1 0 8 1 0 0 0 0 0 0 3 3 3 0 0 255 100 False True 2 False \"\" \"\" False", parts[0]);
             Assert.Contains("\"SPEED RADAR\"", parts[0]);
             Assert.Contains("[SUBTITLE] Speed Radar Deactivated", parts[1]);
             Assert.DoesNotContain("DRAW_MARKER", parts[1]);

@@ -122,6 +122,8 @@ namespace SimpleSpeedRadar.Classes
                 Color.R, Color.G, Color.B, 100,
                 false,
                 true,
+                2,
+                false,
                 "",
                 "",
                 false
