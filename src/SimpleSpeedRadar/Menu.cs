@@ -59,7 +59,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(WindowX);
             WindowX.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.WindowX = (float)WindowX.Value;
+                Settings.WindowX = WindowX.Value;
             };
 
             UIMenuNumericScrollerItem<float> WindowY = new UIMenuNumericScrollerItem<float>("Window Y Position", "", 0f, 3000, 1f);
@@ -67,7 +67,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(WindowY);
             WindowY.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.WindowY = (float)WindowY.Value;
+                Settings.WindowY = WindowY.Value;
             };
 
             UIMenuNumericScrollerItem<float> SpeedAlertX = new UIMenuNumericScrollerItem<float>("Speed Alert X Position", "", 0f, 3000, 1f);
@@ -75,7 +75,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(SpeedAlertX);
             SpeedAlertX.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.SpeedingAlertX = (float)SpeedAlertX.Value;
+                Settings.SpeedingAlertX = SpeedAlertX.Value;
             };
            
             UIMenuNumericScrollerItem<float> SpeedAlertY = new UIMenuNumericScrollerItem<float>("Speed Alert Y Position", "", 0f, 3000, 1f);
@@ -83,7 +83,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(SpeedAlertY);
             SpeedAlertY.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.SpeedingAlertY = (float)SpeedAlertY.Value;
+                Settings.SpeedingAlertY = SpeedAlertY.Value;
             };
         }
 
@@ -98,7 +98,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(FastSpeed);
             FastSpeed.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.FastSpeed = (float)FastSpeed.Value;
+                Settings.FastSpeed = FastSpeed.Value;
             };
 
             UIMenuNumericScrollerItem<float> MarkerSize = new UIMenuNumericScrollerItem<float>("Marker Size", "Size of the speed radar marker", 0f, 20f, 1f);
@@ -106,7 +106,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(MarkerSize);
             MarkerSize.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {  
-                Settings.MarkerSize = (float)MarkerSize.Value;
+                Settings.MarkerSize = MarkerSize.Value;
             };
 
             UIMenuNumericScrollerItem<int> LockTime = new UIMenuNumericScrollerItem<int>("Vehicle Lock Time", "How long speeding vehicle information will be locked in ~b~seconds",0 , 600, 1);
@@ -114,7 +114,7 @@ namespace SimpleSpeedRadar
             subSettings.AddItem(LockTime);
             LockTime.IndexChanged += delegate (UIMenuScrollerItem item, int oldIndex, int newIndex)
             {
-                Settings.LockTime = (int)LockTime.Value; ;
+                Settings.LockTime = LockTime.Value;
             };
         }
 
