@@ -29,7 +29,7 @@ namespace SimpleSpeedRadar
         internal static float SpeedingAlertY;
 
         // System Settings
-        internal static System.Drawing.Color MarkerColor;
+        internal static Color MarkerColor;
         internal static float FastSpeed;
         internal static float MarkerSize;
         internal static bool DrawBlip;

@@ -33,7 +33,7 @@ namespace SimpleSpeedRadar.Classes
         private static bool isTargetLocked = false;
         private static Vehicle LockedVehicle = null;
 
-        public Marker(Vector3 pos, System.Drawing.Color color, float scale = 3.0f, int markerType = 1, bool visible = true)
+        public Marker(Vector3 pos, Color color, float scale = 3.0f, int markerType = 1, bool visible = true)
         {
             Position = pos;
             Color = color;
@@ -88,7 +88,7 @@ namespace SimpleSpeedRadar.Classes
                     { 
                         LockedVehicle.MakePersistent();
                         LockedVehicleBlip = LockedVehicle.AttachBlip();
-                        LockedVehicleBlip.Color = System.Drawing.Color.Cyan;
+                        LockedVehicleBlip.Color = Color.Cyan;
                         LockedVehicleBlip.Name = "Locked Target";
                         LockedVehicleBlip.IsRouteEnabled = false;
                     }
@@ -203,7 +203,7 @@ namespace SimpleSpeedRadar.Classes
             if(Settings.DrawBlip)
             {
                 SpeedingVehicleBlip = BlippedVehicle.AttachBlip();
-                SpeedingVehicleBlip.Color = System.Drawing.Color.Red;
+                SpeedingVehicleBlip.Color = Color.Red;
             }
 
             BlippedVehicleSpeed = speed;
@@ -226,12 +226,12 @@ namespace SimpleSpeedRadar.Classes
             e.Graphics.DrawRectangle(new RectangleF(rect.X, rect.Y, rect.Width, 28), Color.FromArgb(220, 0, 60, 90));
             e.Graphics.DrawText("SPEED RADAR", "Arial Bold", 16f, new PointF(rect.X + 10, rect.Y + 4), Color.White, rect);
 
-            Color speedColor = System.Drawing.Color.LimeGreen;
-            if (lastVehicleSpeed >= Settings.FastSpeed) speedColor = System.Drawing.Color.Red;
-            else if (lastVehicleSpeed >= Settings.FastSpeed - 10) speedColor = System.Drawing.Color.Orange;
+            Color speedColor = Color.LimeGreen;
+            if (lastVehicleSpeed >= Settings.FastSpeed) speedColor = Color.Red;
+            else if (lastVehicleSpeed >= Settings.FastSpeed - 10) speedColor = Color.Orange;
 
             e.Graphics.DrawText($"{Math.Round(lastVehicleSpeed)} MPH", "Arial Bold", 34f, new PointF(rect.X + 10, rect.Y + 35), speedColor, rect);
-            e.Graphics.DrawLine(new Vector2(rect.X + 10, rect.Y + 85), new Vector2(rect.X + 310, rect.Y + 85), System.Drawing.Color.Gray);
+            e.Graphics.DrawLine(new Vector2(rect.X + 10, rect.Y + 85), new Vector2(rect.X + 310, rect.Y + 85), Color.Gray);
             e.Graphics.DrawText("PLATE: " + lastVehiclePlate, "Arial", 15f, new PointF(rect.X + 10, rect.Y + 95), Color.White, rect);
             e.Graphics.DrawText("MODEL: " + lastVehicleModel, "Arial", 15f, new PointF(rect.X + 10, rect.Y + 120), Color.White, rect);
 
